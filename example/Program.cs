@@ -1,0 +1,28 @@
+#:project ../src/Android.Support.CustomTabs.csproj
+#:property AllowUnsafeBlocks=true
+using System;
+using Android.OS;
+using Android.Runtime;
+using Android.Support.CustomTabs;
+
+// The Java side: a Java class implementing the callback interface, whose methods print what they get.
+var binder = new Binder ();
+var jclass = JNIEnv.DefineClass ("example/JavaCallback", ["android/support/customtabs/ICustomTabsCallback"],
+	("extraCallback", "(Ljava/lang/String;Landroid/os/Bundle;)V", (Action<IntPtr, IntPtr, IntPtr, IntPtr>) ((env, self, name, args) =>
+		Console.WriteLine ($"Java extraCallback: \"{JNIEnv.GetString (name, JniHandleOwnership.DoNotTransfer)}\", Bundle: {args != IntPtr.Zero}"))),
+	("onNavigationEvent", "(ILandroid/os/Bundle;)V", (Action<IntPtr, IntPtr, int, IntPtr>) ((env, self, navigationEvent, extras) =>
+		Console.WriteLine ($"Java onNavigationEvent: {navigationEvent}, Bundle: {extras != IntPtr.Zero}"))),
+	("asBinder", "()Landroid/os/IBinder;", (Func<IntPtr, IntPtr, IntPtr>) ((env, self) => JNIEnv.ToLocalJniHandle (binder))));
+
+var callback = Java.Lang.Object.GetObject<ICustomTabsCallback> (JNIEnv.AllocObject (jclass), JniHandleOwnership.TransferLocalRef);
+callback.OnNavigationEvent (1, new Bundle ());
+callback.OnNavigationEvent (2, null);
+callback.ExtraCallback ("warmup", new Bundle ());
+callback.ExtraCallback ("custom", null);
+Console.WriteLine ($"AsBinder returned the Java object's binder: {callback.AsBinder () == binder}");
+try {
+	Java.Lang.Object.GetObject<ICustomTabsCallback> (JNIEnv.NewString ("not a callback"), JniHandleOwnership.TransferLocalRef);
+} catch (InvalidCastException e) {
+	Console.WriteLine ($"Wrapping a java.lang.String: {e.Message}");
+}
+callback.Dispose ();
