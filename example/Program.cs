@@ -26,3 +26,28 @@ try {
 	Console.WriteLine ($"Wrapping a java.lang.String: {e.Message}");
 }
 callback.Dispose ();
+
+// Java calls a managed implementation through the invoker's handlers.
+var managed = new ManagedCallback ();
+var mclass = JNIEnv.GetObjectClass (managed.Handle);
+var extras = new Bundle ();
+unsafe {
+	JValue* jargs = stackalloc JValue [2];
+	jargs [0] = new JValue (JNIEnv.NewString ("fromJava"));
+	jargs [1] = new JValue (extras);
+	JNIEnv.CallVoidMethod (managed.Handle, JNIEnv.GetMethodID (mclass, "extraCallback", "(Ljava/lang/String;Landroid/os/Bundle;)V"), jargs);
+	jargs [0] = new JValue (3);
+	JNIEnv.CallVoidMethod (managed.Handle, JNIEnv.GetMethodID (mclass, "onNavigationEvent", "(ILandroid/os/Bundle;)V"), jargs);
+}
+var binderRef = JNIEnv.CallObjectMethod (managed.Handle, JNIEnv.GetMethodID (mclass, "asBinder", "()Landroid/os/IBinder;"));
+Console.WriteLine ($"Java asBinder got the managed binder: {Java.Lang.Object.GetObject<IBinder> (binderRef, JniHandleOwnership.TransferLocalRef) == managed.Binder}");
+
+class ManagedCallback : Java.Lang.Object, ICustomTabsCallback {
+	public readonly Binder Binder = new ();
+
+	public void ExtraCallback (string callbackName, Bundle args) => Console.WriteLine ($"Managed ExtraCallback: \"{callbackName}\", Bundle: {args != null}");
+
+	public void OnNavigationEvent (int navigationEvent, Bundle extras) => Console.WriteLine ($"Managed OnNavigationEvent: {navigationEvent}, Bundle: {extras != null}");
+
+	public IBinder AsBinder () => Binder;
+}

@@ -151,8 +151,23 @@ namespace Java.Lang {
 
 		public Object ()
 		{
+			// The Java peer's class implements each registered interface, its methods bound to the
+			// delegates that the handlers named in their connectors ("Handler:Invoker.Type") return.
 			var type = GetType ();
-			var jclass = JNIEnv.DefineClass (type.GetCustomAttribute<RegisterAttribute> (false)?.Name ?? type.FullName.Replace ('.', '/'), []);
+			var interfaces = new List<string> ();
+			var methods = new List<(string, string, Delegate)> ();
+			foreach (var i in type.GetInterfaces ()) {
+				if (i.GetCustomAttribute<RegisterAttribute> () is not RegisterAttribute r)
+					continue;
+				interfaces.Add (r.Name);
+				foreach (var m in i.GetMethods ()) {
+					var mr = m.GetCustomAttribute<RegisterAttribute> ();
+					var connector = mr.Connector.Split (':');
+					var handler = i.Assembly.GetType (connector [1]).GetMethod (connector [0], BindingFlags.NonPublic | BindingFlags.Static);
+					methods.Add ((mr.Name, mr.Signature, (Delegate) handler.Invoke (null, null)));
+				}
+			}
+			var jclass = JNIEnv.DefineClass (type.GetCustomAttribute<RegisterAttribute> (false)?.Name ?? type.FullName.Replace ('.', '/'), [.. interfaces], [.. methods]);
 			var lref = JNIEnv.AllocObject (jclass);
 			JNIEnv.DeleteLocalRef (jclass);
 			SetHandle (lref, JniHandleOwnership.TransferLocalRef);

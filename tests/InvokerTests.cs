@@ -49,4 +49,32 @@ public class InvokerTests {
 		Assert.Equal (count - 2, JNIEnv.ReferenceCount);
 		callback.Dispose ();
 	}
+
+	class ManagedCallback : Java.Lang.Object, ICustomTabsCallback {
+		public readonly List<object> Received = new ();
+		public readonly Binder Binder = new ();
+
+		public void ExtraCallback (string callbackName, Bundle args) => Received.AddRange ([callbackName, args]);
+
+		public void OnNavigationEvent (int navigationEvent, Bundle extras) => Received.AddRange ([navigationEvent, extras]);
+
+		public IBinder AsBinder () => Binder;
+	}
+
+	[Fact]
+	public unsafe void JavaCallsReachTheManagedImplementation ()
+	{
+		var managed = new ManagedCallback ();
+		var jclass = JNIEnv.GetObjectClass (managed.Handle);
+		var bundle = new Bundle ();
+		JValue* args = stackalloc JValue [2];
+		args [0] = new JValue (JNIEnv.NewString ("name"));
+		args [1] = new JValue (bundle);
+		JNIEnv.CallVoidMethod (managed.Handle, JNIEnv.GetMethodID (jclass, "extraCallback", "(Ljava/lang/String;Landroid/os/Bundle;)V"), args);
+		args [0] = new JValue (5);
+		JNIEnv.CallVoidMethod (managed.Handle, JNIEnv.GetMethodID (jclass, "onNavigationEvent", "(ILandroid/os/Bundle;)V"), args);
+		Assert.Equal (["name", bundle, 5, bundle], managed.Received);
+		var binder = JNIEnv.CallObjectMethod (managed.Handle, JNIEnv.GetMethodID (jclass, "asBinder", "()Landroid/os/IBinder;"));
+		Assert.Same (managed.Binder, Java.Lang.Object.GetObject<IBinder> (binder, JniHandleOwnership.TransferLocalRef));
+	}
 }
